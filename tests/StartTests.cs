@@ -1,0 +1,13 @@
+using System.IO;
+using Xunit;
+
+public class StartTests
+{
+    // Program.Main refuses to start without bass.dll beside it; the build must place it there.
+    [Fact]
+    public void BassLibraryIsBesideTheProgram()
+    {
+        string folder = Path.GetDirectoryName(typeof(fmloader.frmMain).Assembly.Location);
+        Assert.True(File.Exists(Path.Combine(folder, "bass.dll")));
+    }
+}
