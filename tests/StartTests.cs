@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -7,7 +8,7 @@ public class StartTests
     [Fact]
     public void BassLibraryIsBesideTheProgram()
     {
-        string folder = Path.GetDirectoryName(typeof(fmloader.frmMain).Assembly.Location);
+        string folder = Path.GetDirectoryName(new Uri(typeof(fmloader.frmMain).Assembly.CodeBase).LocalPath);
         Assert.True(File.Exists(Path.Combine(folder, "bass.dll")));
     }
 }

@@ -5,7 +5,7 @@ An HTTP server meant to be used as the proxy (http_proxy) of fmloader: it answer
 path of the asked URL. http://www.deti.fm/programs lists the programmes of site.json, each
 /program_child/uid/N/kwN/N page holds a programme's description and episodes, and
 http://cdnN.deti.fm/vardata/<file> is an MP3 of silent MPEG-2 Layer III frames (1000 bytes a
-second) lasting the episode's seconds. A programme marked missing answers 404.
+second) lasting at least the episode's seconds. A programme marked missing answers 404.
 Usage: site.py PORT (0 picks a free port); it prints the port it listens on.
 """
 import html, json, os, sys
@@ -40,7 +40,7 @@ def answer(host, path):
             return 200, "text/html; charset=utf-8", body.encode()
         for e in p["episodes"]:
             if host == "cdn%d.deti.fm" % e["cdn"] and path == "/vardata/" + e["file"] and not p.get("missing"):
-                return 200, "audio/mpeg", FRAME * (e["seconds"] * 1000 // len(FRAME))
+                return 200, "audio/mpeg", FRAME * -(-e["seconds"] * 1000 // len(FRAME))
     return 404, "text/plain", b"not found"
 
 
