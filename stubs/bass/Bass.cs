@@ -150,9 +150,7 @@ namespace Un4seen.Bass
         public static bool BASS_ChannelSetPosition(int handle, double seconds)
         {
             var c = Find(handle);
-            if (c == null) return false;
-            c.Seek((long)(seconds * c.BytesPerSecond));
-            return true;
+            return c != null && BASS_ChannelSetPosition(handle, (long)(seconds * c.BytesPerSecond));
         }
 
         public static bool BASS_ChannelSetPosition(int handle, long pos)
