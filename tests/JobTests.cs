@@ -66,6 +66,10 @@ public class JobTests : IClassFixture<SiteFixture>
             {
                 using (var form = new frmMain())
                 {
+                    // Mono raises Load while it creates a visible form's handle, before it records
+                    // the form's thread, so the workers' Invoke would run on their own threads;
+                    // a handle made before Show records the thread first, as .NET does.
+                    form.Handle.ToString();
                     form.Show();
                     var tree = (TreeView)form.Controls["lstTree"];
                     WaitFor(() => Field<int>(form, "counter") == 0 && tree.SelectedNode != null);
