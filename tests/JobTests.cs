@@ -169,10 +169,10 @@ public class JobTests : IClassFixture<SiteFixture>
             var description = form.Controls["txtDescription"];
             tree.SelectedNode = Node(tree, "Сказки на ночь");
             Press(form, tree, Keys.Space);
-            Assert.True(description.Visible && !tree.Visible);
+            Assert.True(description.Visible && !tree.Visible && description.Focused);
             Assert.Equal("Сказки, которые читают перед сном.", description.Text);
             Press(form, description, Keys.Escape);
-            Assert.True(tree.Visible && !description.Visible);
+            Assert.True(tree.Visible && !description.Visible && tree.Focused);
         });
     }
 

@@ -278,8 +278,8 @@ namespace fmloader
         /// </summary>
         private void lstTree_KeyDown(object sender, KeyEventArgs e)
         {
-            // Space on a programme node swaps the tree for the description box, taking the text
-            // from its first episode's entry.
+            // Space on a programme node swaps the tree for the description box and gives it focus,
+            // taking the text from its first episode's entry.
             if (e.KeyCode == Keys.Space && lstTree.SelectedNode.Nodes.Count > 0)
             {
                 e.SuppressKeyPress = true;
@@ -289,6 +289,7 @@ namespace fmloader
                 txtDescription.SelectionStart = 0;
                 txtDescription.Visible = true;
                 lstTree.Visible = false;
+                txtDescription.Focus();
             }
             else if (e.KeyCode == Keys.Space && lstTree.SelectedNode.Nodes.Count == 0)
             {
