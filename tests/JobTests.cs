@@ -120,8 +120,9 @@ public class JobTests : IClassFixture<SiteFixture>
         return (T)typeof(frmMain).GetField(name, Private).GetValue(form);
     }
 
-    // Answers the save dialog with its OK button as soon as it opens.
-    private static void AcceptSaveDialog()
+    // Answers the save dialog with its OK button as soon as it opens, after typing chosenName
+    // over offeredName when they are given.
+    private static void AcceptSaveDialog(string offeredName = null, string chosenName = null)
     {
         var timer = new System.Windows.Forms.Timer { Interval = 100 };
         timer.Tick += (s, e) =>
@@ -130,6 +131,7 @@ public class JobTests : IClassFixture<SiteFixture>
                 if (!(f is frmMain) && !(f is frmFileDownloader) && f.AcceptButton != null)
                 {
                     timer.Dispose();
+                    if (offeredName != null) f.Controls.OfType<ComboBox>().Single(c => c.Text == offeredName).Text = chosenName;
                     f.AcceptButton.PerformClick();
                 }
         };
@@ -181,6 +183,9 @@ public class JobTests : IClassFixture<SiteFixture>
     {
         WithLoadedForm((form, tree) =>
         {
+            // With no node selected, a key does nothing.
+            tree.SelectedNode = null;
+            Press(form, tree, Keys.Space);
             tree.SelectedNode = Node(tree, "Сказки на ночь", "Колобок");
             Press(form, tree, Keys.Space);
             int stream = Field<int>(form, "stream");
@@ -227,11 +232,24 @@ public class JobTests : IClassFixture<SiteFixture>
             string path = Path.Combine(Application.StartupPath, "fmloader", "Сказки на ночь", "Репка: начало.mp3");
             File.Delete(path);
             tree.SelectedNode = Node(tree, "Сказки на ночь", "Репка: начало");
+            Press(form, tree, Keys.Space);
             AcceptSaveDialog();
             Press(form, tree, Keys.Enter);
             Assert.False(form.Visible);
             WaitFor(() => form.Visible);
             Assert.Equal(new WebClient().DownloadData("http://cdn2.deti.fm/vardata/skazki/repka.mp3"), File.ReadAllBytes(path));
+
+            // Space on the saved episode plays it again from a new stream.
+            Press(form, tree, Keys.Space);
+            Assert.Equal(BASSActive.BASS_ACTIVE_PLAYING, Bass.BASS_ChannelIsActive(Field<int>(form, "stream")));
+
+            // Another name typed in the dialog is where the episode goes.
+            string chosen = Path.Combine(Application.StartupPath, "Репка (копия).mp3");
+            File.Delete(chosen);
+            AcceptSaveDialog("Репка: начало", "Репка (копия)");
+            Press(form, tree, Keys.Enter);
+            WaitFor(() => form.Visible);
+            Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(chosen));
         });
     }
 

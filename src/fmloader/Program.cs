@@ -15,8 +15,8 @@ namespace fmloader
         [STAThread]
         static void Main()
         {
-            // The relative path is resolved against the current working directory.
-            if (!File.Exists("bass.dll"))
+            // The library is looked for beside the executable, where it is loaded from.
+            if (!File.Exists(Path.Combine(Application.StartupPath, "bass.dll")))
             {
                 MessageBox.Show("К сожалению, программа не может быть запущена из-за отсутствия файла: bass.dll");
                 Environment.Exit(0);

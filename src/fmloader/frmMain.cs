@@ -214,13 +214,14 @@ namespace fmloader
                     // A repeated title gets a numbered suffix: the first repeat uses nr 2, so
                     // "Title" becomes "Title_0002", and the next becomes "Title_0003". An
                     // exception thrown by Add goes to the catch, which logs it and moves on to the
-                    // next match.
-                    if (m.ContainsKey(x) && !m.ContainsValue(new string[] { l, d }))
+                    // next match. An entry whose link and description are already in the map is
+                    // skipped.
+                    if (m.ContainsKey(x) && !m.Values.Any(v => v.SequenceEqual(new string[] { l, d })))
                     {
                         string i = IntToString(++nr);
                         m.Add(string.Format("{0}_0{1}", x, i), new string[] { l, d });
                     }
-                    else if (!m.ContainsKey(x) && !m.ContainsValue(new string[] { l, d }))
+                    else if (!m.ContainsKey(x) && !m.Values.Any(v => v.SequenceEqual(new string[] { l, d })))
                         m.Add(x, new string[] { l, d });
                 }
                 catch (Exception e)
@@ -275,9 +276,11 @@ namespace fmloader
         /// Every key acts on lstTree.SelectedNode. Space shows a programme's description or toggles
         /// an episode's playback. Ctrl+Left/Right seek, Ctrl+Up/Down change the volume,
         /// Ctrl+Home/End jump to the start or near the end, and Enter saves an episode.
+        /// No key acts while no node is selected.
         /// </summary>
         private void lstTree_KeyDown(object sender, KeyEventArgs e)
         {
+            if (lstTree.SelectedNode == null) return;
             // Space on a programme node swaps the tree for the description box and gives it focus,
             // taking the text from its first episode's entry.
             if (e.KeyCode == Keys.Space && lstTree.SelectedNode.Nodes.Count > 0)
@@ -341,9 +344,11 @@ namespace fmloader
             else if (e.KeyCode == Keys.Return && lstTree.SelectedNode.Parent != null)
             {
                 e.SuppressKeyPress = true;
-                // Playback is stopped and its stream freed before the save begins.
+                // Playback is stopped and its stream freed before the save begins, and link is
+                // cleared so that Space loads the episode again instead of resuming the freed stream.
                 Bass.BASS_ChannelStop(stream);
                 Bass.BASS_StreamFree(stream);
+                link = "";
                 SaveAs(senders[lstTree.SelectedNode][0]);
             }
             else if (e.Control && e.KeyCode == Keys.Up)
@@ -390,9 +395,9 @@ namespace fmloader
             foreach (char c in io) n = n.Replace(c, ' ').Trim();
             saveFile.InitialDirectory = string.Format("{0}\\", Application.StartupPath);
             saveFile.FileName = n;
-            // Built from the startup folder, the parent programme's title and the cleaned name:
-            // <startup>\fmloader\<programme>\<episode>.mp3.
-            var savePath = string.Format("{0}fmloader\\{1}\\{2}.mp3", saveFile.InitialDirectory, lstTree.SelectedNode.Parent.Text, n);
+            // Built from the startup folder, the parent programme's title cleaned the same way and
+            // the cleaned name: <startup>\fmloader\<programme>\<episode>.mp3.
+            var savePath = string.Format("{0}fmloader\\{1}\\{2}.mp3", saveFile.InitialDirectory, string.Join(" ", lstTree.SelectedNode.Parent.Text.Split(io)).Trim(), n);
             saveFile.DefaultExt = "*.mp3";
             saveFile.SupportMultiDottedExtensions = true;
             saveFile.AddExtension = true;
@@ -400,6 +405,9 @@ namespace fmloader
             saveFile.FilterIndex = 0;
             if (DialogResult.OK == saveFile.ShowDialog(this))
             {
+                // Keeping the offered folder and name saves to savePath; any other choice is used
+                // as it is.
+                if (Path.GetDirectoryName(saveFile.FileName) != Application.StartupPath || Path.GetFileNameWithoutExtension(saveFile.FileName) != n) savePath = saveFile.FileName;
                 // Catches only failures while creating or showing the downloader. They are logged
                 // to error.log and signalled by a sound and a message, and this form is shown
                 // again.
