@@ -49,7 +49,7 @@ namespace fmloader
         private int stream = 0;
         private TreeNode tn = null;
         /// <summary>
-        /// Progress state set in tfile_Load and advanced in bgw_DoWork: counter is the number of
+        /// Progress state set in frmMain_Load and advanced in bgw_DoWork: counter is the number of
         /// programmes not yet handled, count the number handled, wav the count at which the next
         /// sound plays, num the step between sounds, and proz the factor that turns wav/num into a
         /// percentage.
@@ -76,7 +76,7 @@ namespace fmloader
             lstTree.Sort();
         }
 
-        private void tfile_Load(object sender, EventArgs e)
+        private void frmMain_Load(object sender, EventArgs e)
         {
             Text = Application.ProductName + ' ' + Application.ProductVersion;
             // Device -1 is BASS's default output device, and initialisation has to come before the
