@@ -96,12 +96,12 @@ namespace fmloader
             num = wav;
             // A local player, so the field pl used by the workers is left alone; PlaySync blocks
             // until the sound ends.
-            var pl = new System.Media.SoundPlayer();
+            var pl = new SoundPlayer();
             pl.Stream = Properties.Resources.ResourceManager.GetStream("bearbeiten");
             pl.PlaySync();
             foreach (var sd in m)
             {
-                var bgw = new System.ComponentModel.BackgroundWorker();
+                var bgw = new BackgroundWorker();
                 bgw.DoWork += new DoWorkEventHandler(bgw_DoWork);
                 bgw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgw_RunWorkerCompleted);
                 // Each worker receives {programme title, relative page path}.
@@ -115,7 +115,6 @@ namespace fmloader
             // counters are all handled on the UI thread, one worker at a time.
             this.Invoke(new MethodInvoker(() =>
             {
-                SortedDictionary<string, string[]> m = null;
                 string[] arg = (string[])e.Argument;
                 string q = quelle(pattern2, arg[1]);
                 counter--;
@@ -141,8 +140,7 @@ namespace fmloader
                 }
                 // A programme whose page failed or held no episodes gets no node.
                 if (q.Trim().Length == 0) return;
-                m = tree_ausfuellen(pattern2, q, arg[0]);
-                tn = null;
+                SortedDictionary<string, string[]> m = tree_ausfuellen(pattern2, q, arg[0]);
                 // Episode children are added in the SortedDictionary's key order.
                 tn = lstTree.Nodes.Add(arg[0]);
                 foreach (var x in m)
@@ -167,7 +165,7 @@ namespace fmloader
         /// </summary>
         private string quelle(string pattern, string path)
         {
-            System.Net.WebClient w = new System.Net.WebClient();
+            WebClient w = new WebClient();
             w.Encoding = System.Text.Encoding.UTF8;
             string quelle = "";
             try
@@ -218,8 +216,7 @@ namespace fmloader
                     // skipped.
                     if (m.ContainsKey(x) && !m.Values.Any(v => v.SequenceEqual(new string[] { l, d })))
                     {
-                        string i = IntToString(++nr);
-                        m.Add(string.Format("{0}_0{1}", x, i), new string[] { l, d });
+                        m.Add(string.Format("{0}_0{1}", x, IntToString(++nr)), new string[] { l, d });
                     }
                     else if (!m.ContainsKey(x) && !m.Values.Any(v => v.SequenceEqual(new string[] { l, d })))
                         m.Add(x, new string[] { l, d });
@@ -245,7 +242,7 @@ namespace fmloader
         private void tree_ausfuellen()
         {
             Dictionary<TreeNode, string[]> trees = new Dictionary<TreeNode, string[]>();
-            string pattern = senders.ElementAt(0).Value.Length <= 2 ? "<h2.*?href=\"(.*?/program_.*?)\">(.*?)</.*?</h2>" : "(?<=data-description=\")(.*?)\".*src=\"(.*?mp3)"; ;
+            string pattern = senders.ElementAt(0).Value.Length <= 2 ? "<h2.*?href=\"(.*?/program_.*?)\">(.*?)</.*?</h2>" : "(?<=data-description=\")(.*?)\".*src=\"(.*?mp3)";
             WebClient w = new WebClient ();
             w.Encoding = System.Text.Encoding.UTF8;
             foreach (var v in senders)
