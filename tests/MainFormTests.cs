@@ -37,14 +37,14 @@ public class SiteFixture : IDisposable
     }
 }
 
-public class JobTests : IClassFixture<SiteFixture>
+public class MainFormTests : IClassFixture<SiteFixture>
 {
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
     // One STA thread holds every form, as the program has one UI thread.
     private static readonly BlockingCollection<Action> uiJobs = new BlockingCollection<Action>();
 
-    static JobTests()
+    static MainFormTests()
     {
         var thread = new Thread(() =>
         {
