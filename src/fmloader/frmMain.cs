@@ -92,7 +92,7 @@ namespace fmloader
             // programme adds 20 percent.
             wav = Math.Round((double)m.Count / 10, 1);
             proz = wav < 1 ? (int)(1 / wav) : 1;
-            wav = wav < 1 ? 1 : (int)Math.Ceiling(wav);
+            wav = wav < 1 ? 1 : Math.Ceiling(wav);
             num = wav;
             // A local player, so the field pl used by the workers is left alone; PlaySync blocks
             // until the sound ends.
@@ -412,7 +412,7 @@ namespace fmloader
                 {
                 this.Hide();
                 frmFileDownloader f = new frmFileDownloader(lnk, savePath);
-                f.FormClosing += new System.Windows.Forms.FormClosingEventHandler(Filedownloader_Closing);
+                f.FormClosing += new FormClosingEventHandler(Filedownloader_Closing);
                 f.Show(this);
                 }
                 catch (Exception e)
