@@ -390,11 +390,13 @@ namespace fmloader
             // Each invalid file-name character becomes a space, so "Part 1: Start" becomes "Part 1
             // Start".
             foreach (char c in io) n = n.Replace(c, ' ').Trim();
+            string programme = lstTree.SelectedNode.Parent.Text;
+            foreach (char c in io) programme = programme.Replace(c, ' ').Trim();
             saveFile.InitialDirectory = string.Format("{0}\\", Application.StartupPath);
             saveFile.FileName = n;
             // Built from the startup folder, the parent programme's title cleaned the same way and
             // the cleaned name: <startup>\fmloader\<programme>\<episode>.mp3.
-            var savePath = string.Format("{0}fmloader\\{1}\\{2}.mp3", saveFile.InitialDirectory, string.Join(" ", lstTree.SelectedNode.Parent.Text.Split(io)).Trim(), n);
+            var savePath = string.Format("{0}fmloader\\{1}\\{2}.mp3", saveFile.InitialDirectory, programme, n);
             saveFile.DefaultExt = "*.mp3";
             saveFile.SupportMultiDottedExtensions = true;
             saveFile.AddExtension = true;
